@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.CodeDom.Compiler;
@@ -81,8 +82,9 @@ namespace Subassembly
                 _GetOutputParametersMethod = proxyType.GetMethod("GetOutputParameters");
                 _subassemblyProxy = Activator.CreateInstance(proxyType);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                throw new ApplicationException("Failed to load proxy from " + dllFile + "!", e);
             }
         }
         static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
@@ -98,7 +100,7 @@ namespace Subassembly
                 {
                     // Throwing here escapes the static constructor, so every later use of this
                     // type fails with a TypeInitializationException.
-                    throw new ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine + string.Join(Environment.NewLine, results.Errors.Cast<CompilerError>()));
                 }
             }
         }

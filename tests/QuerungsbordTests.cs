@@ -88,7 +88,20 @@ namespace Subassembly.Tests
             string printed = RunHost(folder, out exitCode);
             Assert.NotEqual(0, exitCode);
             Assert.Contains("Failed to compile assembly from source!", printed);
+            Assert.Contains("error CS", printed);
             Assert.False(File.Exists(dll));
+        }
+
+        [Fact]
+        public void ProxyWithoutTheClassFailsWithTheCause()
+        {
+            string folder = NewHostFolder();
+            string template = Path.Combine(folder, "ProxyDllTemplate.tpl");
+            File.WriteAllText(template, File.ReadAllText(template).Replace("CivilRuntime", "Elsewhere"));
+            int exitCode;
+            string printed = RunHost(folder, out exitCode);
+            Assert.NotEqual(0, exitCode);
+            Assert.Contains("TypeLoadException", printed);
         }
     }
 }
