@@ -21,9 +21,9 @@ namespace Subassembly
         /// </summary>
         static Querungsbord_V2021()
         {
-            string currentpath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string currentpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string dllFile = Path.Combine(currentpath, "74198a9f1dad4ad3bc28d3df7c9e18df_Proxy.dll");
-            string processPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
+            string processPath = Path.GetDirectoryName(Application.ExecutablePath);
             string templateFile = Path.Combine(processPath, "ProxyDllTemplate.tpl");
             bool needCompile = false;
             if (!File.Exists(dllFile))
