@@ -53,10 +53,7 @@ namespace Subassembly
                 string sourceCodes = templateCodes.Replace("%SubassemblyClassName_Proxy%", "Querungsbord_V2021");
                 sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "74198a9f1dad4ad3bc28d3df7c9e18df");
                 sourceCodes = sourceCodes.Replace("%Version_Proxy%", "13.0.1361.0");
-                string winform = "System.Windows.Forms.dll";
-                string csharp = "Microsoft.CSharp.dll";
-                string system = "System.dll";
-                string[] assembliesReferenced = new string[] { winform, csharp, system };
+                string[] assembliesReferenced = new string[] { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
                 if (File.Exists(dllFile))
                 {
                     // Deleting first means a failed compile leaves no DLL, so the next load tries
